@@ -38,10 +38,13 @@ namespace RoR2
         public float walkSpeed => body ? body.moveSpeed : 0f;
         public float acceleration => body ? body.acceleration : 0f;
 
+        /// <summary>A grounded body leaves the ground only when moving up faster than one step of gravity pulls.</summary>
+        private static float LiftSpeed => -Physics.gravity.y * Time.fixedDeltaTime;
+
         public void ApplyForce(Vector3 force, bool alwaysApply = false, bool disableAirControlUntilCollision = false)
         {
             velocity += force / mass;
-            if (force.y > 0f) isGrounded = false;
+            if (velocity.y > LiftSpeed) isGrounded = false;
             this.disableAirControlUntilCollision |= disableAirControlUntilCollision;
         }
 
@@ -63,13 +66,9 @@ namespace RoR2
         {
             float deltaTime = Time.fixedDeltaTime;
             PreMove(deltaTime);
-            if (isGrounded && velocity.y > 0f) isGrounded = false;
+            if (isGrounded && velocity.y > LiftSpeed) isGrounded = false;
+            if (isGrounded) velocity.y = 0f;
             Vector3 position = transform.position + velocity * deltaTime;
-            if (isGrounded)
-            {
-                position.y = 0f;
-                velocity.y = Mathf.Max(velocity.y, 0f);
-            }
             transform.position = position;
             if (isGrounded || position.y > 0f || velocity.y > 0f) return;
 

@@ -44,7 +44,7 @@ namespace UnityEngine
             return current + delta / distance * maxDistanceDelta;
         }
 
-        public override string ToString() => $"({x:0.##}, {y:0.##}, {z:0.##})";
+        public override string ToString() => $"({x + 0f:0.##}, {y + 0f:0.##}, {z + 0f:0.##})".Replace("-0,", "0,").Replace("-0)", "0)");
     }
 
     public struct Quaternion

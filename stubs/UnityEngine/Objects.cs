@@ -252,25 +252,20 @@ namespace StandIn
             catch (TargetInvocationException e) { System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
         }
 
-        /// <summary>One fixed step: Start where due, then FixedUpdate, on every active live component.</summary>
+        /// <summary>One fixed step: Start on every new component, then FixedUpdate on every one, active and live.</summary>
         public static void Step()
         {
             Time.fixedTime += Time.fixedDeltaTime;
             stepping = true;
-            foreach (GameObject gameObject in liveObjects.ToArray())
+            List<Component> running = liveObjects.Where(o => o && o.activeInHierarchy)
+                .SelectMany(o => o.components).Where(c => !(c is Transform) && !(c is Behaviour b && !b.enabled)).ToList();
+            foreach (Component component in running.Where(c => !c.started).ToList())
             {
-                if (!gameObject || !gameObject.activeInHierarchy) continue;
-                foreach (Component component in gameObject.components.ToArray())
-                {
-                    if (!component || component is Transform || (component is Behaviour b && !b.enabled)) continue;
-                    if (!component.started)
-                    {
-                        component.started = true;
-                        Send(component, "Start");
-                    }
-                    Send(component, "FixedUpdate");
-                }
+                component.started = true;
+                Send(component, "Start");
             }
+            foreach (Component component in running)
+                if (component) Send(component, "FixedUpdate");
             afterStep?.Invoke();
             stepping = false;
             foreach (Object o in destroyQueue.ToArray()) Destroy(o, true);
