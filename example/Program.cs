@@ -103,7 +103,7 @@ namespace Example
                     last = Host.SpawnBody(ally ? TeamIndex.Player : TeamIndex.Monster, V(words, 2), name, words.Length > 5 ? F(words[5]) : 0f);
                     break;
                 case "buff":
-                    CharacterBody target = words[1] == "soldier" ? Soldier : words[1] == "last" ? last : throw new FormatException("buff soldier or buff last");
+                    CharacterBody target = words[1] == "soldier" ? Soldier : words[1] == "last" && last ? last : throw new FormatException("buff soldier, or buff last after a spawn");
                     BuffIndex buff = BuffCatalog.FindBuffIndex(words[2]);
                     if (buff == BuffIndex.None) throw new FormatException($"no buff named {words[2]}");
                     if (words.Length > 3) target.AddTimedBuff(buff, F(words[3]));

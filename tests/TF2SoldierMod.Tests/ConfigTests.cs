@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using TF2SoldierMod.Modules;
 using Xunit;
 
@@ -8,16 +9,12 @@ namespace TF2SoldierMod.Tests
 {
     public class ConfigTests : Game
     {
-        [Fact]
-        public void Job2_FirstStartWritesTheDefaults_AndADisabledSoldierIsNotRegisteredAtTheNextStart()
+        /// <summary>Starts the example in a new working folder holding the given config file; returns what it printed.</summary>
+        private static string Start(string config, string commands)
         {
-            string written = File.ReadAllText(ConfigFile);
-            foreach (string entry in new[] { "[Hold to Auto Jump]", "Enabled = false", "[Air Strike Grace Period]", "Duration = 1", "[Mantreads]", "Stomp Radius = 4", "[SoldierTF2]", "Enabled = true" })
-                Assert.Contains(entry, written);
-
             string folder = Path.Combine(Path.GetTempPath(), "tf2soldiermod-start-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(folder, "BepInEx", "config"));
-            File.WriteAllText(Path.Combine(folder, "BepInEx", "config", "com.Rentavo.TF2SoldierMod.cfg"), "[SoldierTF2]\nEnabled = false\n");
+            File.WriteAllText(Path.Combine(folder, "BepInEx", "config", "com.Rentavo.TF2SoldierMod.cfg"), config);
             var start = new ProcessStartInfo("dotnet", $"\"{Path.Combine(AppContext.BaseDirectory, "example.dll")}\"")
             {
                 WorkingDirectory = folder,
@@ -26,12 +23,25 @@ namespace TF2SoldierMod.Tests
             };
             using (Process example = Process.Start(start))
             {
+                example.StandardInput.Write(commands);
                 example.StandardInput.Close();
                 string output = example.StandardOutput.ReadToEnd();
                 example.WaitForExit();
-                Assert.Contains("No survivor registered", output);
+                return output;
             }
-            Assert.Contains("Stomp Radius = 4", File.ReadAllText(Path.Combine(folder, "BepInEx", "config", "com.Rentavo.TF2SoldierMod.cfg")));
+        }
+
+        [Fact]
+        public void Job2_FirstStartWritesTheDefaults_AndEditedValuesTakeEffectAtTheNextStart()
+        {
+            string written = File.ReadAllText(ConfigFile);
+            foreach (string entry in new[] { "[Hold to Auto Jump]", "Enabled = false", "[Air Strike Grace Period]", "Duration = 1", "[Mantreads]", "Stomp Radius = 4", "[SoldierTF2]", "Enabled = true" })
+                Assert.Contains(entry, written);
+
+            Assert.Contains("No survivor registered", Start("[SoldierTF2]\nEnabled = false\n", ""));
+
+            string autoJump = Start("[Hold to Auto Jump]\nEnabled = true\n", "loadout 0 0 0 0\nhold jump\nwait 2.5\n");
+            Assert.Equal(3, autoJump.Split('\n').Count(line => line.Contains("Soldier jumped")));
         }
 
         [Fact]
