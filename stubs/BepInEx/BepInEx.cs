@@ -67,10 +67,8 @@ namespace BepInEx.Logging
 
         public ManualLogSource(string sourceName) { SourceName = sourceName; }
 
+        /// <summary>Debug lines are not shown, as with BepInEx's default log levels.</summary>
         public void LogDebug(object data) { }
-        public void LogInfo(object data) => StandIn.EventLog.Write($"[Info: {SourceName}] {data}");
-        public void LogWarning(object data) => StandIn.EventLog.Write($"[Warning: {SourceName}] {data}");
-        public void LogError(object data) => StandIn.EventLog.Write($"[Error: {SourceName}] {data}");
     }
 }
 

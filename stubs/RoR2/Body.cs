@@ -22,7 +22,7 @@ namespace RoR2
         public GameObject preferredPodPrefab;
         public BodyFlags bodyFlags;
 
-        public float baseMaxHealth, levelMaxHealth, baseRegen, levelRegen, baseDamage, levelDamage, baseArmor, levelArmor;
+        public float baseMaxHealth, levelMaxHealth, baseRegen, baseDamage, levelDamage, baseArmor, levelArmor;
         public float baseCrit, baseAttackSpeed = 1f, baseMoveSpeed, baseAcceleration, baseJumpPower;
         public int baseJumpCount = 1;
         public float sprintingSpeedMultiplier = 1.45f;
@@ -70,7 +70,7 @@ namespace RoR2
         {
             float levelBonus = self.level - 1f;
             self.maxHealth = self.baseMaxHealth + self.levelMaxHealth * levelBonus;
-            self.regen = self.baseRegen + self.levelRegen * levelBonus;
+            self.regen = self.baseRegen;
             self.damage = self.baseDamage + self.levelDamage * levelBonus;
             self.armor = self.baseArmor + self.levelArmor * levelBonus;
             self.attackSpeed = self.baseAttackSpeed;

@@ -121,9 +121,7 @@ namespace RoR2
 
     public static class ItemCatalog
     {
-        public static ItemDef[] allItemDefs => new[] { DLC1Content.Items.MoreMissile, DLC1Content.Items.BearVoid };
-
-        public static ItemDef FindItemDef(string name) => allItemDefs.FirstOrDefault(i => i.name == name);
+        public static ItemDef FindItemDef(string name) => new[] { DLC1Content.Items.MoreMissile, DLC1Content.Items.BearVoid }.FirstOrDefault(i => i.name == name);
     }
 
     public class SurvivorDef : ScriptableObject

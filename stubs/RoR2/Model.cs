@@ -108,12 +108,7 @@ namespace RoR2
     public class ModelSkinController : MonoBehaviour
     {
         public SkinDef[] skins = new SkinDef[0];
-        public int currentSkinIndex = -1;
 
-        public void ApplySkin(int skinIndex)
-        {
-            skins[skinIndex].Apply(gameObject);
-            currentSkinIndex = skinIndex;
-        }
+        public void ApplySkin(int skinIndex) => skins[skinIndex].Apply(gameObject);
     }
 }

@@ -1,7 +1,6 @@
 // Stand-in for the game's skills (RoR2.GenericSkill, SkillLocator, RoR2.Skills.SkillDef, ReloadSkillDef,
 // SkillFamily, SkillCatalog). Not the real game: plain stock, recharge and reload grace, and execution
 // of a skill's state on its named state machine.
-using System.Linq;
 using EntityStates;
 using RoR2.Skills;
 using UnityEngine;
@@ -95,9 +94,7 @@ namespace RoR2
     {
         public class Node
         {
-            public readonly string name;
-
-            public Node(string name, bool isFolder, Node parent = null) { this.name = name; }
+            public Node(string name, bool isFolder, Node parent = null) { }
         }
     }
 
@@ -176,7 +173,5 @@ namespace RoR2
 
         public GenericSkill primary, secondary, utility, special;
         public PassiveSkill passiveSkill;
-
-        public GenericSkill[] allSkills => new[] { primary, secondary, utility, special }.Where(s => s).ToArray();
     }
 }

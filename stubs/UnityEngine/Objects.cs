@@ -127,8 +127,6 @@ namespace UnityEngine
         internal readonly List<Transform> children = new List<Transform>();
 
         public Transform parent { get => parentTransform; set => SetParent(value); }
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 
         public Vector3 position
@@ -194,8 +192,6 @@ namespace UnityEngine
     {
         public static float fixedDeltaTime => 0.02f;
         public static float fixedTime { get; internal set; }
-        public static float time => fixedTime;
-        public static float deltaTime => fixedDeltaTime;
     }
 
     public static class Physics
@@ -205,8 +201,6 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static void Log(object message) => StandIn.EventLog.Write("log " + message);
-        public static void LogWarning(object message) => StandIn.EventLog.Write("warning " + message);
         public static void LogError(object message) => StandIn.EventLog.Write("error " + message);
     }
 }
