@@ -121,7 +121,7 @@ namespace Example
                     break;
                 case "hold":
                 case "release":
-                    Button(words[1]) = words[0] == "hold";
+                    Host.Button(Soldier, words[1]) = words[0] == "hold";
                     break;
                 case "wait":
                     Host.Step(F(words[1]));
@@ -131,21 +131,6 @@ namespace Example
                     break;
                 default:
                     throw new FormatException("unknown command");
-            }
-        }
-
-        private static ref bool Button(string key)
-        {
-            InputBankTest input = Soldier.inputBank;
-            switch (key)
-            {
-                case "primary": return ref input.skill1.down;
-                case "secondary": return ref input.skill2.down;
-                case "utility": return ref input.skill3.down;
-                case "special": return ref input.skill4.down;
-                case "jump": return ref input.jump.down;
-                case "sprint": return ref input.sprint.down;
-                default: throw new FormatException($"no key {key}");
             }
         }
 

@@ -80,6 +80,22 @@ namespace StandIn
             return body;
         }
 
+        /// <summary>A player's key by name: primary, secondary, utility, special, jump or sprint.</summary>
+        public static ref bool Button(CharacterBody body, string key)
+        {
+            InputBankTest input = body.inputBank;
+            switch (key)
+            {
+                case "primary": return ref input.skill1.down;
+                case "secondary": return ref input.skill2.down;
+                case "utility": return ref input.skill3.down;
+                case "special": return ref input.skill4.down;
+                case "jump": return ref input.jump.down;
+                case "sprint": return ref input.sprint.down;
+                default: throw new ArgumentException($"no key {key}");
+            }
+        }
+
         public static void Step(float seconds)
         {
             for (int steps = Mathf.RoundToInt(seconds / Time.fixedDeltaTime); steps > 0; steps--) Engine.Step();

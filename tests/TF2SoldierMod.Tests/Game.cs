@@ -49,19 +49,7 @@ namespace TF2SoldierMod.Tests
             Key(body, key) = false;
         }
 
-        protected static ref bool Key(CharacterBody body, string key)
-        {
-            InputBankTest input = body.inputBank;
-            switch (key)
-            {
-                case "primary": return ref input.skill1.down;
-                case "secondary": return ref input.skill2.down;
-                case "utility": return ref input.skill3.down;
-                case "special": return ref input.skill4.down;
-                case "jump": return ref input.jump.down;
-                default: throw new ArgumentException(key);
-            }
-        }
+        protected static ref bool Key(CharacterBody body, string key) => ref Host.Button(body, key);
 
         protected static BuffIndex BuffIndexOf(string name) => BuffCatalog.FindBuffIndex(name);
 
