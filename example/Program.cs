@@ -20,6 +20,7 @@ namespace Example
         private static SurvivorDef survivor;
         private static CharacterBody soldier;
         private static CharacterBody last;
+        private static CharacterBody spawned;
         private static int enemies, allies;
 
         public static int Main(string[] args)
@@ -91,16 +92,26 @@ namespace Example
                     Console.WriteLine($"  display {display.name}: {string.Join(", ", VisibleParts(display.transform))}");
                     break;
                 case "loadout":
-                    if (soldier) Object.Destroy(soldier.gameObject);
                     int[] variants = words.Skip(1).Take(4).Select(int.Parse).ToArray();
                     if (variants.Length < 4) throw new FormatException("loadout takes four variant indices");
-                    soldier = last = Host.SpawnSurvivor(survivor, variants, words.Length > 5 ? int.Parse(words[5]) : 0, Vector3.zero);
+                    int skin = words.Length > 5 ? int.Parse(words[5]) : 0;
+                    CharacterBody prefab = survivor.bodyPrefab.GetComponent<CharacterBody>();
+                    (string slot, GenericSkill skill)[] slots = Slots(prefab).ToArray();
+                    for (int i = 0; i < slots.Length; i++)
+                    {
+                        int count = slots[i].skill.skillFamily.variants.Length;
+                        if (variants[i] < 0 || variants[i] >= count) throw new FormatException($"{slots[i].slot} variant {variants[i]} is out of range 0 to {count - 1}");
+                    }
+                    int skins = prefab.modelLocator.modelTransform.GetComponent<ModelSkinController>().skins.Length;
+                    if (skin < 0 || skin >= skins) throw new FormatException($"skin {skin} is out of range 0 to {skins - 1}");
+                    if (soldier) Object.Destroy(soldier.gameObject);
+                    soldier = last = Host.SpawnSurvivor(survivor, variants, skin, Vector3.zero);
                     break;
                 case "spawn":
                     bool ally = words[1] == "ally";
                     if (!ally && words[1] != "enemy") throw new FormatException("spawn enemy or spawn ally");
                     string name = ally ? $"ally{++allies}" : $"enemy{++enemies}";
-                    last = Host.SpawnBody(ally ? TeamIndex.Player : TeamIndex.Monster, V(words, 2), name, words.Length > 5 ? F(words[5]) : 0f);
+                    last = spawned = Host.SpawnBody(ally ? TeamIndex.Player : TeamIndex.Monster, V(words, 2), name, words.Length > 5 ? F(words[5]) : 0f);
                     break;
                 case "buff":
                     CharacterBody target = words[1] == "soldier" ? Soldier : words[1] == "last" && last ? last : throw new FormatException("buff soldier, or buff last after a spawn");
@@ -108,6 +119,18 @@ namespace Example
                     if (buff == BuffIndex.None) throw new FormatException($"no buff named {words[2]}");
                     if (words.Length > 3) target.AddTimedBuff(buff, F(words[3]));
                     else target.AddBuff(buff);
+                    break;
+                case "hit":
+                    // The host's part of an enemy's attack: the last spawned body hits the Soldier.
+                    CharacterBody attacker = spawned ? spawned : throw new InvalidOperationException("no body spawned yet: use spawn first");
+                    if (words.Length > 2 && !Enum.IsDefined(typeof(DamageType), words[2])) throw new FormatException($"no damage type named {words[2]}");
+                    Soldier.healthComponent.TakeDamage(new DamageInfo
+                    {
+                        damage = F(words[1]),
+                        attacker = attacker.gameObject,
+                        position = Soldier.transform.position,
+                        damageType = words.Length > 2 ? (DamageType)Enum.Parse(typeof(DamageType), words[2]) : DamageType.Generic,
+                    });
                     break;
                 case "item":
                     ItemDef item = ItemCatalog.FindItemDef(words[1]) ?? throw new FormatException($"no item named {words[1]}");
