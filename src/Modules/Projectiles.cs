@@ -34,9 +34,7 @@ namespace TF2SoldierMod.Modules
             icbmBazookaRocketPrefab = CreateRocket("SoldierICBMBazookaProjectile", Assets.rocketExplosionEffect, 7f, true, false, false, false);
             
             airStrikeRocketPrefab = CreateRocket("SoldierAirStrikeProjectile", Assets.airStrikeExplosionEffect, 4f, false, true, false, true);
-            // Unlike the normal air strike rocket, this twin uses the plain rocket explosion
-            // effect rather than the air strike one.
-            icbmAirStrikeRocketPrefab = CreateRocket("SoldierICBMAirStrikeProjectile", Assets.rocketExplosionEffect, 4f, false, true, false, false);
+            icbmAirStrikeRocketPrefab = CreateRocket("SoldierICBMAirStrikeProjectile", Assets.airStrikeExplosionEffect, 4f, false, true, false, false);
 
             // Damage coefficient 0 with isJumper set: the jumper rocket still explodes and is
             // registered, and how it affects the owner is left to TF2ExplosionHandler.

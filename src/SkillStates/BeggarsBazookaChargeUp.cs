@@ -48,10 +48,9 @@ namespace TF2SoldierMod.SkillStates
         private int CalculateRocketCount()
         {
             // The target count grows by one per duration of hold time, offset by 0.8 times the
-            // duration. At attack speed 1 (duration 0.9) the offset is 0.72, so it reads 0 at
-            // entry and 1 after about 0.25s; since the offset shrinks as attack speed rises, the
-            // first load comes later at higher attack speed.
-            return Mathf.FloorToInt(fixedAge / duration + duration * 4f / 5f);
+            // base duration (0.72), so it reads 0 at entry and 1 after 0.28 durations: about
+            // 0.25s at attack speed 1, and sooner as attack speed rises.
+            return Mathf.FloorToInt(fixedAge / duration + baseDuration * 4f / 5f);
         }
 
         private void PlayReloadAnimation()
@@ -160,9 +159,23 @@ namespace TF2SoldierMod.SkillStates
                     {
                         rockets = currentRockets
                     });
+                    // Handed over to the fire state, so OnExit has none to give back.
+                    currentRockets = 0;
                     return;
                 }
             }
+        }
+
+        public override void OnExit()
+        {
+            // A stun, freeze or death ends the charge without firing: each rocket still loaded
+            // gives its stock back, and the load buff is cleared.
+            if (isAuthority && currentRockets > 0)
+            {
+                for (; currentRockets > 0; currentRockets--) this.skillLocator.primary.AddOneStock();
+                NetworkingHelpers.ApplyBuff(this.characterBody, Buffs.bazookaLoadBuff.buffIndex, 0, -1);
+            }
+            base.OnExit();
         }
 
         public override InterruptPriority GetMinimumInterruptPriority()

@@ -81,6 +81,18 @@ namespace TF2SoldierMod.SkillStates
             if (fixedAge >= duration && rockets <= 0 && isAuthority) this.outer.SetNextStateToMain();
         }
 
+        public override void OnExit()
+        {
+            // A stun, freeze or death ends the state early: each rocket not yet fired gives its
+            // stock back, and the load buff is cleared.
+            if (isAuthority && rockets > 0)
+            {
+                for (; rockets > 0; rockets--) skillLocator.primary.AddOneStock();
+                NetworkingHelpers.ApplyBuff(this.characterBody, Buffs.bazookaLoadBuff.buffIndex, 0, -1);
+            }
+            base.OnExit();
+        }
+
         public override InterruptPriority GetMinimumInterruptPriority()
         {
             return InterruptPriority.PrioritySkill;

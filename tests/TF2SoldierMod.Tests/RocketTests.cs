@@ -69,6 +69,14 @@ namespace TF2SoldierMod.Tests
             Press(soldier, "primary");
             Wait(0.3f);
             Assert.Equal(108f, Damage(target).First());
+
+            Host.Clear();
+            soldier = Soldier(primary: 3);
+            soldier.inventory.GiveItem(DLC1Content.Items.MoreMissile, 1);
+            Aim(soldier, 0f, -0.2f, 1f);
+            Press(soldier, "primary");
+            Wait(1f);
+            Assert.Equal(3, EventLog.lines.Count(l => l.Contains("effect AirStrikeExplosionEffect")));
         }
 
         [Fact]
@@ -86,6 +94,19 @@ namespace TF2SoldierMod.Tests
             Assert.Equal(84f, Damage(target).First());
             Assert.Equal(3, soldier.skillLocator.primary.stock);
             Assert.True(Logged("enemy1 buff BazookaBurstDebuff 0 -> 1"));
+
+            Host.Clear();
+            soldier = Soldier(primary: 1, utility: 3);
+            Press(soldier, "utility");
+            Wait(0.3f);
+            Key(soldier, "primary") = true;
+            Wait(0.25f);
+            Assert.Equal(1, Buff(soldier, "BazookaRocketsLoadedBuff"));
+            Key(soldier, "primary") = false;
+            EntityStateMachine.FindByCustomName(soldier.gameObject, "Slide").SetInterruptState(new EntityStates.Idle(), EntityStates.InterruptPriority.Stun);
+            Wait(0.1f);
+            Assert.Equal(0, Buff(soldier, "BazookaRocketsLoadedBuff"));
+            Assert.Equal(3, soldier.skillLocator.primary.stock);
         }
 
         [Fact]
