@@ -400,15 +400,6 @@ namespace TF2SoldierMod
                             forceCrit = false;
                         }
                     }
-
-                    // Every Zatoichi hit heals 5% of max health, whether or not the victim is
-                    // elite.
-                    HealWithOverheal(attackerBody, 0.05f);
-
-                    if (victimBody.isElite && attackerBody.master && Util.CheckRoll(20f, attackerBody.master.luck))
-                    {
-                        StealAffix(victimBody, attackerBody);
-                    }
                 }
             }
 
@@ -473,9 +464,21 @@ namespace TF2SoldierMod
 
             // The 1-second debuff is added after the hit, so it only boosts the Bazooka hits that
             // follow.
-            if (victimBody && DamageAPI.HasModdedDamageType(damageInfo, BazookaHit))
+            if (victimBody && DamageAPI.HasModdedDamageType(damageInfo, BazookaHit) && !damageInfo.rejected)
             {
                 victimBody.AddTimedBuff(Buffs.bazookaBurstDebuff, 1f);
+            }
+
+            // Every Zatoichi hit that is not rejected heals 5% of max health, whether or not the
+            // victim is elite.
+            if (attackerBody && victimBody && DamageAPI.HasModdedDamageType(damageInfo, ZatoichiHit) && !damageInfo.rejected)
+            {
+                HealWithOverheal(attackerBody, 0.05f);
+
+                if (victimBody.isElite && attackerBody.master && Util.CheckRoll(20f, attackerBody.master.luck))
+                {
+                    StealAffix(victimBody, attackerBody);
+                }
             }
 
             // A Zatoichi kill always steals the affix from an elite and heals 40% of max health,
@@ -503,7 +506,7 @@ namespace TF2SoldierMod
 
             // Airborne victims hit by the Reserve Shooter get 5 seconds of DeathMark, but only
             // when they do not already have it, so the running timer is not refreshed.
-            if (victimBody && IsAirborne(victimBody) && DamageAPI.HasModdedDamageType(damageInfo, ReserveShooterHit) && !victimBody.HasBuff(RoR2Content.Buffs.DeathMark))
+            if (victimBody && IsAirborne(victimBody) && DamageAPI.HasModdedDamageType(damageInfo, ReserveShooterHit) && !victimBody.HasBuff(RoR2Content.Buffs.DeathMark) && !damageInfo.rejected)
             {
                 victimBody.AddTimedBuff(RoR2Content.Buffs.DeathMark, 5f);
             }
@@ -516,7 +519,7 @@ namespace TF2SoldierMod
 
             // A mini-crit calls OnCrit by hand so on-crit items fire even though damageInfo.crit
             // stayed false.
-            if (forceCrit && attackerBody && attackerBody.master)
+            if (forceCrit && attackerBody && attackerBody.master && !damageInfo.rejected)
             {
                 RoR2.GlobalEventManager.instance.OnCrit(attackerBody, damageInfo, attackerBody.master, damageInfo.procCoefficient, damageInfo.procChainMask);
             }

@@ -66,6 +66,10 @@ namespace TF2SoldierMod.Tests
             Wait(1.2f);
             Assert.Equal(new[] { 60f }, Damage(enemy));
             Assert.Equal(160f, soldier.healthComponent.health);
+            var rejected = new DamageInfo { damage = 60f, attacker = soldier.gameObject, rejected = true };
+            R2API.DamageAPI.AddModdedDamageType(rejected, TF2SoldierPlugin.ZatoichiHit);
+            enemy.healthComponent.TakeDamage(rejected);
+            Assert.Equal(160f, soldier.healthComponent.health);
 
             Host.Clear();
             soldier = Soldier(special: 2);
