@@ -25,6 +25,12 @@ namespace TF2SoldierMod.Components {
         private float allyScanTimer;
         private bool isFalling;
 
+        /// <summary>
+        /// The time the chute's Retract animation is given before the chute is hidden.
+        /// </summary>
+        private const float ChuteRetractTime = 1f;
+        private float chuteHideTimer;
+
         // last known skill assignments, lets us notice when a skill gets swapped around
         private SkillDef lastPrimary;
         private SkillDef lastSecondary;
@@ -70,6 +76,13 @@ namespace TF2SoldierMod.Components {
 
         private void FixedUpdate() {
             if (!body) return;
+
+            // The retracted chute is hidden once its animation has played, unless it was deployed
+            // again meanwhile.
+            if (chuteHideTimer > 0f) {
+                chuteHideTimer -= Time.fixedDeltaTime;
+                if (chuteHideTimer <= 0f) Helpers.SetChildActive(GetChildLocator(), "BaseJumperChute", body.HasBuff(Modules.Buffs.parachuteBuff));
+            }
 
             pollTimer -= Time.fixedDeltaTime;
             if (pollTimer <= 0f) {
@@ -211,13 +224,14 @@ namespace TF2SoldierMod.Components {
 
             Util.PlaySound(deployed ? "ParachuteOpenSound" : "ParachuteCloseSound", body.gameObject);
 
-            // Activated before playing, since an Animator on an inactive object doesn't run.
+            // Activated before playing, since an Animator on an inactive object doesn't run; for
+            // the same reason it is hidden only after the retract has had time to play.
             if (deployed) {
                 chute.gameObject.SetActive(true);
                 PlayChuteAnimation(chute, "Deploy", "Deploy");
             } else {
                 PlayChuteAnimation(chute, "Retract", "Retract");
-                chute.gameObject.SetActive(false);
+                controller.chuteHideTimer = ChuteRetractTime;
             }
         }
 

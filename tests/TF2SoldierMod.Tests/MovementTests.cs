@@ -78,7 +78,7 @@ namespace TF2SoldierMod.Tests
 
             Press(soldier, "utility");
             Assert.Equal(0, Buff(soldier, "ParachuteBuff"));
-            Assert.False(Shown(soldier, "BaseJumperChute"));
+            Assert.True(Shown(soldier, "BaseJumperChute") && Logged("animation BaseJumperChute: Retract"));
             Assert.Equal(1, Played("ParachuteCloseSound"));
 
             Wait(0.2f);
