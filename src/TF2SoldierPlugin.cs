@@ -98,12 +98,12 @@ namespace TF2SoldierMod
             LanguageAPI.Add("KEYWORD_PASSIVEONLY", "<style=cKeywordName><style=cIsUtility>Passive Only</style></style><style=cSub>This ability cannot be directly used, and instead provides <style=cIsUtility>passive benefits.</style></style>");
             LanguageAPI.Add("KEYWORD_ROCKETJUMP", "<style=cKeywordName><style=cIsUtility>Rocket Jumping</style></style><style=cSub>The rockets from this ability <style=cIsUtility>push you back</style> when they explode near you.</style>");
             LanguageAPI.Add("KEYWORD_SELFDAMAGE", "<style=cKeywordName><style=cIsHealth>Self Damaging</style></style><style=cSub>The rockets from this ability damage you for up to <style=cIsHealth>35% of your current health</style> when they explode near you. This damage is <style=cIsUtility>non-lethal.</style></style>");
-            LanguageAPI.Add("KEYWORD_DEATHRESIST", $"<style=cKeywordName><style=cIsUtility>Death Resist</style></style><style=cSub>Activated when you would have been killed. You <style=cIsUtility>cannot be lowered below 1 health by normal means.</style> Lasts {7.5f} seconds, and has a cooldown of {30f} seconds.</style>");
+            LanguageAPI.Add("KEYWORD_DEATHRESIST", $"<style=cKeywordName><style=cIsUtility>Death Resist</style></style><style=cSub>Activated when you would have been killed. You <style=cIsUtility>cannot be lowered below 1 health by normal means.</style> Lasts {StaticValues.deathResistDuration} seconds, and has a cooldown of {StaticValues.deathResistCooldownDuration} seconds.</style>");
 
             LanguageAPI.Add("KEYWORD_LOADING", "<style=cKeywordName><style=cIsUtility>Loading</style></style><style=cSub>Holding the button down loads a rocket. Releasing fires all stored rockets. Attempting to load more than the maximum <style=cIsHealth>damages you</style> and <style=cIsUtility>pushes you backward.</style></style>");
 
-            LanguageAPI.Add("KEYWORD_MOTIVATE", $"<style=cKeywordName><style=cIsUtility>Motivation</style></style><style=cSub>Increases damage by {1.25f}x, attack speed by {50f}%, movement speed by {1.5f}x, critical strike chance by {30f}%, and grants {1} additional jump{""}.</style>");
-            LanguageAPI.Add("KEYWORD_DUELING", $"<style=cKeywordName><style=cIsDamage>Dueling</style></style><style=cSub>Hitting an elite enemy with this ability has a <style=cIsUtility>{20f}% chance to steal their affix for {90f} seconds.</style>\nKilling an elite enemy with this ability <style=cIsUtility>steals their affix 100% of the time.</style>\nHitting an elite enemy sharing an affix with you with this ability <style=cIsDamage>does {5f}x damage and is a guaranteed critical strike</style>, with a <style=cIsDamage>{20f}% chance to execute them.</style></style>");
+            LanguageAPI.Add("KEYWORD_MOTIVATE", $"<style=cKeywordName><style=cIsUtility>Motivation</style></style><style=cSub>Increases damage by {StaticValues.whipBuffDamageMultiplier}x, attack speed by {50f}%, movement speed by {StaticValues.whipBuffSpeedMultiplier}x, critical strike chance by {StaticValues.whipBuffCritBonus}%, and grants {StaticValues.whipBuffJumpBonus} additional jump.</style>");
+            LanguageAPI.Add("KEYWORD_DUELING", $"<style=cKeywordName><style=cIsDamage>Dueling</style></style><style=cSub>Hitting an elite enemy with this ability has a <style=cIsUtility>{20f}% chance to steal their affix for {StaticValues.katanaEliteStealDuration} seconds.</style>\nKilling an elite enemy with this ability <style=cIsUtility>steals their affix 100% of the time.</style>\nHitting an elite enemy sharing an affix with you with this ability <style=cIsDamage>does {StaticValues.katanaDamageMultiplier}x damage and is a guaranteed critical strike</style>, with a <style=cIsDamage>{20f}% chance to execute them.</style></style>");
         }
 
         private void LateSetup(HG.ReadOnlyArray<ReadOnlyContentPack> obj)
@@ -152,47 +152,47 @@ namespace TF2SoldierMod
             //concheror
             if (self.HasBuff(Buffs.conchBuff))
             {
-                self.moveSpeed *= 1.5f;
+                self.moveSpeed *= StaticValues.conchMoveSpeedMultiplier;
             }
 
             //rocket jump
             if (self.HasBuff(Buffs.rocketJumpingBuff))
             {
-                self.armor += 25f;
+                self.armor += StaticValues.rocketJumpingArmor;
             }
 
             //buff banner
             if (self.HasBuff(Buffs.buffBannerBuff))
             {
-                self.attackSpeed *= 1.5f;
+                self.attackSpeed *= StaticValues.buffBannerAttackSpeedMultiplier;
             }
 
             //battalion's backup
             if (self.HasBuff(Buffs.battalionBuff))
             {
-                self.armor += 200f;
+                self.armor += StaticValues.battalionsArmorAmount;
             }
 
             if (self.HasBuff(Buffs.whipBuff))
             {
-                self.moveSpeed *= 1.5f;
-                self.attackSpeed += 0.5f;
-                self.crit += 30f;
-                self.maxJumpCount += 1;
-                self.damage *= 1.25f;
+                self.moveSpeed *= StaticValues.whipBuffSpeedMultiplier;
+                self.attackSpeed += StaticValues.whipBuffAttackBonus;
+                self.crit += StaticValues.whipBuffCritBonus;
+                self.maxJumpCount += StaticValues.whipBuffJumpBonus;
+                self.damage *= StaticValues.whipBuffDamageMultiplier;
             }
 
             int whipHeadCount = self.GetBuffCount(Buffs.whipHeadBuff);
 
             if (whipHeadCount > 0)
             {
-                self.damage *= 1f + 0.25f * whipHeadCount;
+                self.damage *= 1f + StaticValues.whipLeaderDamagePerAlly * whipHeadCount;
             }
 
             if (self.HasBuff(Buffs.parachuteBuff))
             {
-                self.damage *= 1.2f;
-                self.attackSpeed *= 1.2f;
+                self.damage *= StaticValues.parachuteDamageMultiplier;
+                self.attackSpeed *= StaticValues.parachuteAttackSpeedMultiplier;
             }
         }
 
@@ -239,7 +239,7 @@ namespace TF2SoldierMod
             {
                 // When active death resist ends, a 30-second cooldown follows, which blocks it
                 // from triggering again.
-                self.AddTimedBuff(Buffs.deathResistCooldown, 30f);
+                self.AddTimedBuff(Buffs.deathResistCooldown, StaticValues.deathResistCooldownDuration);
             }
 
             // When a Soldier loses the Void elite affix without owning the BearVoid item, the
@@ -291,11 +291,11 @@ namespace TF2SoldierMod
             if (!IsSoldier(characterBody) || !characterBody.skillLocator || !SkillIs(characterBody.skillLocator.secondary, TokenPrefix + "SECONDARY_MANNTREADS_NAME")) return;
 
             float speed = Mathf.Abs(hitGroundInfo.velocity.y);
-            Log?.LogDebug($"Mantreads landing: speed {speed:F1} m/s (stomp at {30f}, max damage at {60f})");
+            Log?.LogDebug($"Mantreads landing: speed {speed:F1} m/s (stomp at {StaticValues.manntreadsVelocityThreshold}, max damage at {StaticValues.manntreadsVelocityMaximum})");
 
-            if (speed < 30f) return;
+            if (speed < StaticValues.manntreadsVelocityThreshold) return;
 
-            float damageFraction = Mathf.Lerp(15f, 40f, Mathf.InverseLerp(30f, 60f, speed));
+            float damageFraction = Mathf.Lerp(StaticValues.manntreadsMinDamageCoefficient, StaticValues.manntreadsMaxDamageCoefficient, Mathf.InverseLerp(StaticValues.manntreadsVelocityThreshold, StaticValues.manntreadsVelocityMaximum, speed));
 
             var overDamageMask = new DamageTypeCombo { damageType = DamageType.Generic };
             overDamageMask.damageSource = DamageSource.Secondary;
@@ -362,7 +362,7 @@ namespace TF2SoldierMod
                         if (!damageInfo.crit) forceCrit = true;
 
                         // critical stunning
-                        if (Util.CheckRoll(10f, attackerBody.master))
+                        if (Util.CheckRoll(StaticValues.reserveShooterStunChance, attackerBody.master))
                         {
                             damageInfo.damageType |= DamageType.Stun1s;
                         }
@@ -373,7 +373,7 @@ namespace TF2SoldierMod
                 {
                     // The 1.5x is applied before the Zatoichi check below, so a mini-crit that
                     // then passes the shared-affix branch ends up at 1.5 * 5 = 7.5x damage.
-                    damageInfo.damage *= 1.5f;
+                    damageInfo.damage *= StaticValues.miniCritMultiplier;
                     damageInfo.damageColorIndex = DamageColorIndex.Bleed;
 
                     Sounds.EmitServer(Sounds.miniCrit, attackerBody.gameObject);
@@ -393,7 +393,7 @@ namespace TF2SoldierMod
                         }
                         else
                         {
-                            damageInfo.damage *= 5f;
+                            damageInfo.damage *= StaticValues.katanaDamageMultiplier;
                             damageInfo.crit = true;
                             // Once the hit is a real crit, the mini-crit on-crit call further down
                             // is skipped so on-crit items do not fire twice.
@@ -458,7 +458,7 @@ namespace TF2SoldierMod
             if (victimBody && victimBody.HasBuff(Buffs.bazookaBurstDebuff) && DamageAPI.HasModdedDamageType(damageInfo, BazookaHit))
             {
                 int debuffCount = victimBody.GetBuffCount(Buffs.bazookaBurstDebuff);
-                damageInfo.damage *= 1.5f + 0.5f * (debuffCount - 1);
+                damageInfo.damage *= StaticValues.bazookaBurstInitialModifier + StaticValues.bazookaBurstSubsequentModifier * (debuffCount - 1);
             }
             orig.Invoke(self, damageInfo);
 
@@ -466,14 +466,14 @@ namespace TF2SoldierMod
             // follow.
             if (victimBody && DamageAPI.HasModdedDamageType(damageInfo, BazookaHit) && !damageInfo.rejected)
             {
-                victimBody.AddTimedBuff(Buffs.bazookaBurstDebuff, 1f);
+                victimBody.AddTimedBuff(Buffs.bazookaBurstDebuff, StaticValues.bazookaBurstDuration);
             }
 
             // Every Zatoichi hit that is not rejected heals 5% of max health, whether or not the
             // victim is elite.
             if (attackerBody && victimBody && DamageAPI.HasModdedDamageType(damageInfo, ZatoichiHit) && !damageInfo.rejected)
             {
-                HealWithOverheal(attackerBody, 0.05f);
+                HealWithOverheal(attackerBody, StaticValues.katanaHealingHitCoefficient);
 
                 if (victimBody.isElite && attackerBody.master && Util.CheckRoll(20f, attackerBody.master.luck))
                 {
@@ -489,7 +489,7 @@ namespace TF2SoldierMod
                 {
                     StealAffix(victimBody, attackerBody);
                 }
-                HealWithOverheal(attackerBody, 0.4f);
+                HealWithOverheal(attackerBody, StaticValues.katanaHealingKillCoefficient);
             }
 
             #region Kill Gracing
@@ -508,13 +508,13 @@ namespace TF2SoldierMod
             // when they do not already have it, so the running timer is not refreshed.
             if (victimBody && IsAirborne(victimBody) && DamageAPI.HasModdedDamageType(damageInfo, ReserveShooterHit) && !victimBody.HasBuff(RoR2Content.Buffs.DeathMark) && !damageInfo.rejected)
             {
-                victimBody.AddTimedBuff(RoR2Content.Buffs.DeathMark, 5f);
+                victimBody.AddTimedBuff(RoR2Content.Buffs.DeathMark, StaticValues.reserveShooterDeathMarkDuration);
             }
 
             //concheror
             if (attackerBody && attackerBody.HasBuff(Buffs.conchBuff) && attackerBody.healthComponent && attackerBody.healthComponent != self && !damageInfo.rejected)
             {
-                attackerBody.healthComponent.Heal(damageInfo.damage * 0.2f, default);
+                attackerBody.healthComponent.Heal(damageInfo.damage * StaticValues.conchLifestealFraction, default);
             }
 
             // A mini-crit calls OnCrit by hand so on-crit items fire even though damageInfo.crit
@@ -530,7 +530,7 @@ namespace TF2SoldierMod
             {
                 if (!victimBody.HasBuff(Buffs.deathResistCooldown))
                 {
-                    victimBody.AddTimedBuff(Buffs.deathResistActive, 7.5f);
+                    victimBody.AddTimedBuff(Buffs.deathResistActive, StaticValues.deathResistDuration);
                 }
             }
         }
@@ -558,7 +558,7 @@ namespace TF2SoldierMod
 
             if (barrierAmount > 0f)
             {
-                hc.AddBarrierAuthority(barrierAmount * 0.5f);
+                hc.AddBarrierAuthority(barrierAmount * StaticValues.katanaOverhealEfficiency);
             }
         }
 
@@ -573,7 +573,7 @@ namespace TF2SoldierMod
                 if (victim.HasBuff(elite))
                 {
                     if (!thief.HasBuff(elite))
-                        thief.AddTimedBuff(elite, 90f);
+                        thief.AddTimedBuff(elite, StaticValues.katanaEliteStealDuration);
                     return; // i only want the first buff i can find so that it doesnt apply multiple affixes if they somehow had MORE than one elite affix
                 }
             }

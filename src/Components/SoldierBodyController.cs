@@ -95,8 +95,8 @@ namespace TF2SoldierMod.Components {
                 // Mantreads fall SFX
                 if (HasMantreads) {
                     // isFalling latches so the sound plays once per fall and resets only on
-                    // landing; -55 repeats manntreadsFallScreamVelocity.
-                    if (!motor.isGrounded && motor.velocity.y < -55f && !isFalling) {
+                    // landing.
+                    if (!motor.isGrounded && motor.velocity.y < StaticValues.manntreadsFallScreamVelocity && !isFalling) {
                         Util.PlaySound("MannTreadFallSound", gameObject);
                         isFalling = true;
                     }
@@ -107,11 +107,10 @@ namespace TF2SoldierMod.Components {
 
                 // Parachute fall speed control (authority, requires the buff)
                 if (body.HasBuff(Modules.Buffs.parachuteBuff)) {
-                    // These repeat parachuteTargetFallSpeed and parachuteDeceleration. With a 0.02
-                    // s fixed step speed changes by 1.6 per step, so -40 reaches -4 in about 23
-                    // steps. Upward velocity is left alone so jumps aren't damped.
-                    float targetFallSpeed = -4f;
-                    float deceleration = 80f;
+                    // With a 0.02 s fixed step speed changes by 1.6 per step, so -40 reaches -4 in
+                    // about 23 steps. Upward velocity is left alone so jumps aren't damped.
+                    float targetFallSpeed = StaticValues.parachuteTargetFallSpeed;
+                    float deceleration = StaticValues.parachuteDeceleration;
                     float y = motor.velocity.y;
                     if (y < 0f) {
                         y = Mathf.MoveTowards(y, targetFallSpeed, deceleration * Time.fixedDeltaTime);
@@ -123,7 +122,7 @@ namespace TF2SoldierMod.Components {
             // Airstrike : bonus stocks = bandit skull stacks / 6
             if (HasAirStrike && skillLocator && skillLocator.primary) {
                 int banditCount = body.GetBuffCount(RoR2Content.Buffs.BanditSkull);
-                skillLocator.primary.SetBonusStockFromBody(banditCount / 6);
+                skillLocator.primary.SetBonusStockFromBody(banditCount / StaticValues.airStrikeKillsThreshold);
             }
 
             // Buff counts are written only on the server.
@@ -152,9 +151,8 @@ namespace TF2SoldierMod.Components {
             if (!body.teamComponent) return;
 
             int count = 0;
-            // Repeats whipLeaderRadius; comparing squared distances against 400 avoids a square
-            // root per ally.
-            float radius = 20f;
+            // Comparing squared distances against 400 avoids a square root per ally.
+            float radius = StaticValues.whipLeaderRadius;
             foreach (TeamComponent tc in TeamComponent.GetTeamMembers(body.teamComponent.teamIndex)) {
                 CharacterBody member = tc ? tc.body : null;
                 if (!member || member == body) continue;

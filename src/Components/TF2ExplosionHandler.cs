@@ -200,7 +200,7 @@ namespace TF2SoldierMod.Components {
                 bool isDirectHit = healthComponent == directTarget;
                 // Splash scales from 1.0 at the centre to 0.6 at the edge (3.5 of 7 gives 0.8); a
                 // direct hit always gets 1.0.
-                float damageMultiplier = isDirectHit ? 1f : Mathf.Lerp(1f, 0.6f, Mathf.Clamp01(distance / explodeRadius));
+                float damageMultiplier = isDirectHit ? 1f : Mathf.Lerp(1f, StaticValues.rocketSplashMinimumFraction, Mathf.Clamp01(distance / explodeRadius));
                 
                 Vector3 pushDirection = distance > 0.01f ? fromBlast / distance : Vector3.up;
 

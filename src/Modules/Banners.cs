@@ -40,10 +40,10 @@ namespace TF2SoldierMod.Modules
                 // Every 0.5 s the ward refreshes a 3 s buff on allies within 30 units, so the buff
                 // ends about 3 s after an ally leaves the radius.
                 buffWard.interval = 0.5f;
-                buffWard.radius = 30f;
+                buffWard.radius = StaticValues.bannerRadius;
                 buffWard.floorWard = false;
                 buffWard.expires = true;
-                buffWard.expireDuration = 15f;
+                buffWard.expireDuration = StaticValues.bannerDuration;
                 buffWard.invertTeamFilter = false;
                 buffWard.animateRadius = false;
                 buffWard.requireGrounded = false;
@@ -61,7 +61,7 @@ namespace TF2SoldierMod.Modules
                 dot = wardPrefab.AddComponent<DestroyOnTimer>();
             }
             // Matches expireDuration, so the object is destroyed when the ward expires after 15 s.
-            dot.duration = 15f;
+            dot.duration = StaticValues.bannerDuration;
             return wardPrefab;
         }
 

@@ -17,7 +17,7 @@ namespace TF2SoldierMod.Modules
         /// Clamped to 0.5–30 even if the config file holds a value outside the range; returns 4
         /// when the setting has not been bound yet.
         /// </summary>
-        public static float MantreadsStompRadius => mantreadsStompRadius?.Value is float radius ? Mathf.Clamp(radius, 0.5f, 30) : 4;
+        public static float MantreadsStompRadius => mantreadsStompRadius?.Value is float radius ? Mathf.Clamp(radius, 0.5f, 30) : StaticValues.manntreadsRadius;
 
         internal static ConfigEntry<bool> CharacterEnableConfig(string characterName)
         {
@@ -39,10 +39,10 @@ namespace TF2SoldierMod.Modules
                                                                       1,
                                                                       "Set the grace time for gaining a stack after doing damage with the Air Strike. Default: 1");
 
-            var description = $"Radius (in world units) of the damage dealt when landing with the Mantreads. The host's value is used in multiplayer. Default: {4}";
+            var description = $"Radius (in world units) of the damage dealt when landing with the Mantreads. The host's value is used in multiplayer. Default: {StaticValues.manntreadsRadius}";
             // AcceptableValueRange limits the value to 0.5–30; MantreadsStompRadius clamps it
             // again when read.
-            mantreadsStompRadius = TF2SoldierPlugin.instance.Config.Bind<float>("Mantreads", "Stomp Radius", 4, new ConfigDescription(description, new AcceptableValueRange<float>(0.5f, 30)));
+            mantreadsStompRadius = TF2SoldierPlugin.instance.Config.Bind<float>("Mantreads", "Stomp Radius", StaticValues.manntreadsRadius, new ConfigDescription(description, new AcceptableValueRange<float>(0.5f, 30)));
         }
     }
 }

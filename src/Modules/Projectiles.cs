@@ -27,18 +27,18 @@ namespace TF2SoldierMod.Modules
 
             // Each rocket kind has a normal and an "icbm" twin; the only difference in the
             // arguments is affectsOwner, true for the normal one and false for the twin.
-            rocketPrefab = CreateRocket("SoldierRocketProjectile", Assets.rocketExplosionEffect, 6f, false, false, false, true);
-            icbmRocketPrefab = CreateRocket("SoldierICBMRocketProjectile", Assets.rocketExplosionEffect, 6f, false, false, false, false);
+            rocketPrefab = CreateRocket("SoldierRocketProjectile", Assets.rocketExplosionEffect, StaticValues.rocketDamageCoefficient, false, false, false, true);
+            icbmRocketPrefab = CreateRocket("SoldierICBMRocketProjectile", Assets.rocketExplosionEffect, StaticValues.rocketDamageCoefficient, false, false, false, false);
 
-            bazookaRocketPrefab = CreateRocket("SoldierBazookaProjectile", Assets.rocketExplosionEffect, 7f, true, false, false, true);
-            icbmBazookaRocketPrefab = CreateRocket("SoldierICBMBazookaProjectile", Assets.rocketExplosionEffect, 7f, true, false, false, false);
+            bazookaRocketPrefab = CreateRocket("SoldierBazookaProjectile", Assets.rocketExplosionEffect, StaticValues.bazookaDamageCoefficient, true, false, false, true);
+            icbmBazookaRocketPrefab = CreateRocket("SoldierICBMBazookaProjectile", Assets.rocketExplosionEffect, StaticValues.bazookaDamageCoefficient, true, false, false, false);
             
-            airStrikeRocketPrefab = CreateRocket("SoldierAirStrikeProjectile", Assets.airStrikeExplosionEffect, 4f, false, true, false, true);
-            icbmAirStrikeRocketPrefab = CreateRocket("SoldierICBMAirStrikeProjectile", Assets.airStrikeExplosionEffect, 4f, false, true, false, false);
+            airStrikeRocketPrefab = CreateRocket("SoldierAirStrikeProjectile", Assets.airStrikeExplosionEffect, StaticValues.airStrikeDamageCoefficient, false, true, false, true);
+            icbmAirStrikeRocketPrefab = CreateRocket("SoldierICBMAirStrikeProjectile", Assets.airStrikeExplosionEffect, StaticValues.airStrikeDamageCoefficient, false, true, false, false);
 
             // Damage coefficient 0 with isJumper set: the jumper rocket still explodes and is
             // registered, and how it affects the owner is left to TF2ExplosionHandler.
-            rocketJumperPrefab = CreateRocket("SoldierRocketJumperProjectile", Assets.rocketJumperExplosionEffect, 0f, false, false, true, true);
+            rocketJumperPrefab = CreateRocket("SoldierRocketJumperProjectile", Assets.rocketJumperExplosionEffect, StaticValues.rocketJumperDamageCoefficient, false, false, true, true);
 
             // Every prefab must go through AddProjectile, or it never reaches
             // Prefabs.projectilePrefabs.
@@ -96,7 +96,7 @@ namespace TF2SoldierMod.Modules
                 Object.DestroyImmediate(projectileImpactExplosion);
             }
             ProjectileImpactExplosion projectileImpactExplosion2 = rocketPrefab.AddComponent<SoldierRocketImpactExplosion>();
-            projectileImpactExplosion2.blastRadius = 7f;
+            projectileImpactExplosion2.blastRadius = StaticValues.rocketBlastRadius;
             // Zero blast damage, zero proc and no falloff leave all damage and knockback to
             // TF2ExplosionHandler; blastRadius here is its only shared value.
             projectileImpactExplosion2.blastDamageCoefficient = 0;
@@ -142,8 +142,8 @@ namespace TF2SoldierMod.Modules
 
         internal static void FireRocket(GameObject prefab, Vector3 origin, Quaternion rotation, GameObject owner)
         {
-            // Zero damage and force here; the last argument, 70, is the speed override.
-            ProjectileManager.instance.FireProjectile(prefab, origin, rotation, owner, 0f, 0f, false, DamageColorIndex.Default, null, 70f);
+            // Zero damage and force here; the last argument is the speed override.
+            ProjectileManager.instance.FireProjectile(prefab, origin, rotation, owner, 0f, 0f, false, DamageColorIndex.Default, null, StaticValues.rocketSpeed);
         }
         #endregion projectiles
 

@@ -1,8 +1,4 @@
 namespace TF2SoldierMod.Modules {
-    /// <summary>
-    /// Some of these are repeated as literals in SoldierBodyController and TF2ExplosionHandler
-    /// (-55, -4, 80, 20, 6, 0.6); change both places together.
-    /// </summary>
     internal static class StaticValues {
         // Rocket / charged rocket splash base damage
         internal const float rocketDamageCoefficient = 6.0f;
@@ -11,7 +7,7 @@ namespace TF2SoldierMod.Modules {
         internal const float bazookaDamageCoefficient = 7.0f;
         internal const float bazookaMaxAngleVariance = 4f;
 
-        // Bazooka burst cascade : whole burst fires quickly at first then tapers off
+        // Bazooka burst debuff : each stack left by an earlier Bazooka hit raises the next ones
         internal const float bazookaBurstInitialModifier = 1.5f;
         internal const float bazookaBurstSubsequentModifier = 0.5f;
         internal const float bazookaBurstDuration = 1.0f;
@@ -75,7 +71,7 @@ namespace TF2SoldierMod.Modules {
 
         // Reserve Shooter
         internal const float reserveShooterDamageCoefficient = 0.5f;
-        internal const float reserveShooterBleedChance = 10f;
+        internal const float reserveShooterStunChance = 10f;
         internal const float reserveShooterDeathMarkDuration = 5f;
 
         // Mantreads

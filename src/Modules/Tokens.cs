@@ -71,9 +71,9 @@ namespace TF2SoldierMod.Modules
 			LanguageAPI.Add(prefix + "UTILITY_CONCH_DESCRIPTION", $"After a small delay, sound a horn providing <style=cIsHealing>20% lifesteal</style> and <style=cIsUtility>50% movespeed</style> to you and nearby allies.");
 
 			LanguageAPI.Add(prefix + "UTILITY_BUFFBANNER_NAME", "Buff Banner");
-			// The interpolated 1.5f is formatted with the current culture when this runs, so it
+			// The interpolated 1.5 is formatted with the current culture when this runs, so it
 			// can appear with a comma instead of a point.
-			LanguageAPI.Add(prefix + "UTILITY_BUFFBANNER_DESCRIPTION", $"After a small delay, sound a horn providing <style=cIsDamage>Mini Crits</style> and <style=cIsUtility>{1.5f}x attack speed</style> to you and nearby allies.");
+			LanguageAPI.Add(prefix + "UTILITY_BUFFBANNER_DESCRIPTION", $"After a small delay, sound a horn providing <style=cIsDamage>Mini Crits</style> and <style=cIsUtility>{StaticValues.buffBannerAttackSpeedMultiplier}x attack speed</style> to you and nearby allies.");
 
 			LanguageAPI.Add(prefix + "UTILITY_BATTALION_NAME", "Battalion's Backup");
 			LanguageAPI.Add(prefix + "UTILITY_BATTALION_DESCRIPTION", $"After a small delay, sound a horn providing <style=cIsUtility>200 armor</style> and <style=cIsUtility>Death Resistance</style> to you and nearby allies.");

@@ -56,7 +56,7 @@ namespace TF2SoldierMod.SkillStates
             Ray aimRay = GetAimRay();
             // Each rocket is tilted up to 4 degrees in pitch and yaw; the extra MoreMissile
             // rockets get up to 8.
-            float spread = 4f;
+            float spread = StaticValues.bazookaMaxAngleVariance;
             var rotation = Util.QuaternionSafeLookRotation(aimRay.direction);
             Projectiles.FireRocket(Projectiles.bazookaRocketPrefab, aimRay.origin, Quaternion.Euler(UnityEngine.Random.Range(-spread, spread), UnityEngine.Random.Range(-spread, spread), 0f) * rotation, gameObject);
             if (characterBody.inventory && characterBody.inventory.GetItemCount(RoR2.DLC1Content.Items.MoreMissile) > 0) {

@@ -19,7 +19,7 @@ namespace TF2SoldierMod.SkillStates
             hitboxName = "Shovel";
 
             damageType = DamageType.Generic;
-            damageCoefficient = 2f;
+            damageCoefficient = StaticValues.whipDamageCoefficient;
             procCoefficient = 1f;
             pushForce = 100f;
             bonusForce = Vector3.zero;
@@ -52,10 +52,10 @@ namespace TF2SoldierMod.SkillStates
             {
                 return;
             }
-            // The sphere is centred 2.5 units along the aim direction with radius 5 (25 is the
-            // squared radius, compared against sqrMagnitude).
+            // The sphere is centred 2.5 units along the aim direction with radius 5 (the squared
+            // radius is compared against sqrMagnitude).
             Vector3 center = this.transform.position + 2.5f * this.GetAimRay().direction.normalized;
-            float radiusSqr = 25;
+            float radiusSqr = StaticValues.whipAllyRadius * StaticValues.whipAllyRadius;
             bool motivatedAny = false;
             foreach (TeamComponent teamComponent in TeamComponent.GetTeamMembers(this.characterBody.teamComponent.teamIndex))
             {
@@ -64,13 +64,13 @@ namespace TF2SoldierMod.SkillStates
                 if (characterBody && characterBody != this.characterBody && characterBody.healthComponent && characterBody.healthComponent.alive && (characterBody.corePosition - center).sqrMagnitude <= radiusSqr)
                 {
                     motivatedAny = true;
-                    characterBody.AddTimedBuff(Buffs.whipBuff, 40f);
+                    characterBody.AddTimedBuff(Buffs.whipBuff, StaticValues.whipBuffDuration);
                     RoR2.Util.CleanseBody(characterBody, true, false, false, true, true, false);
                 }
             }
             if (motivatedAny)
             {
-                this.characterBody.AddTimedBuff(Buffs.whipBuff, 40f);
+                this.characterBody.AddTimedBuff(Buffs.whipBuff, StaticValues.whipBuffDuration);
                 RoR2.Util.CleanseBody(this.characterBody, true, false, false, true, true, false);
                 Sounds.EmitServer(Sounds.whipHitPlayer, base.gameObject);
             }

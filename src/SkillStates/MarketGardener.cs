@@ -19,7 +19,7 @@ namespace TF2SoldierMod.SkillStates
             hitboxName = "Shovel";
 
             damageType = DamageType.Generic;
-            damageCoefficient = 1.5f;
+            damageCoefficient = StaticValues.shovelDamageCoefficient;
             procCoefficient = 1f;
             pushForce = 100f;
             bonusForce = Vector3.zero;
@@ -40,7 +40,7 @@ namespace TF2SoldierMod.SkillStates
             {
                 forceCrit = true;
                 hitSoundString = "CritSound";
-                damageCoefficient = 25f;
+                damageCoefficient = StaticValues.shovelJumpingDamageCoefficient;
             }
             else hitSoundString = "ShovelHitSound";
 

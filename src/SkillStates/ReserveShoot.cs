@@ -16,7 +16,7 @@ namespace TF2SoldierMod.SkillStates
     /// </summary>
     public class ReserveShoot : BaseSkillState
     {
-        public static float damageCoefficient = 0.5f;
+        public static float damageCoefficient = StaticValues.reserveShooterDamageCoefficient;
         public static float procCoefficient = 0.5f;
         public static float baseDuration = 0.6f;
 

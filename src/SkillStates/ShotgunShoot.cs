@@ -14,7 +14,7 @@ namespace TF2SoldierMod.SkillStates
     /// </summary>
     public class ShotgunShoot : BaseSkillState
     {
-        public static float damageCoefficient = 0.65f;
+        public static float damageCoefficient = StaticValues.shotgunDamageCoefficient;
         public static float procCoefficient = 0.5f;
         public static float baseDuration = 0.6f;
 

@@ -68,7 +68,7 @@ namespace TF2SoldierMod.SkillStates
 				if (forceDir.magnitude < explodeRadius && ally.healthComponent.body == body)
 				{
 					Vector3 forceDirNormalized = forceDir.normalized;
-					Vector3 pushScaleVec = new Vector3(6100, 6100, 6100);
+					Vector3 pushScaleVec = new Vector3(Modules.StaticValues.rocketJumpForceMultiplier, Modules.StaticValues.rocketJumpForceMultiplier, Modules.StaticValues.rocketJumpForceMultiplier);
 
 					// Magnitude is 6100 × min(1/distance, 1): at distance 2 it is 3050; at
 					// distance 1 or less it is the full 6100.
@@ -108,7 +108,7 @@ namespace TF2SoldierMod.SkillStates
 					Vector3 fullVelocity = throwVector * multiplier;
 					// Each axis is clamped on its own, so a diagonal push can exceed 4500 in total
 					// length. For example, 4575 straight up becomes 4500.
-					float limit = 4500f;
+					float limit = Modules.StaticValues.rocketJumpForceLimit;
 					if (Mathf.Abs(fullVelocity.x) > limit)
 					{
 						if (fullVelocity.x < 0) fullVelocity.x = -limit;

@@ -18,7 +18,7 @@ namespace TF2SoldierMod.SkillStates
 
             damageType = DamageType.Generic;
             isKatana = true;
-            damageCoefficient = 5f;
+            damageCoefficient = StaticValues.katanaDamageCoefficient;
             procCoefficient = 1f;
             pushForce = 100f;
             bonusForce = Vector3.zero;
