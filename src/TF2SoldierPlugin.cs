@@ -407,7 +407,7 @@ namespace TF2SoldierMod
             {
                 // Death resist covers the victim while the active buff is up, or while Battalion's
                 // Backup is held and no cooldown is running.
-                if (victimBody.HasBuff(Buffs.deathResistActive) || ((victimBody.HasBuff(Buffs.battalionBuff) && !victimBody.HasBuff(Buffs.deathResistCooldown))))
+                if (victimBody.HasBuff(Buffs.deathResistActive) || (victimBody.HasBuff(Buffs.battalionBuff) && !victimBody.HasBuff(Buffs.deathResistCooldown)))
                 {
                     // NonLethal and the DeathResistor tag are added only when the hit was not
                     // already NonLethal. That way the tag marks just the hits converted here, and
@@ -735,7 +735,6 @@ namespace TF2SoldierMod
             }
 
             characterMotor.velocity += moveDirection.normalized * accelerationSpeed;
-            return;
         }
 
         private void GroundMovement(CharacterMotor self, float deltaTime)
@@ -786,7 +785,7 @@ namespace TF2SoldierMod
                     info.Remove(key);
             }
 
-            return info[characterMotor] = new SoldierMintTeaInfo { Motor = characterMotor, LeniencyFrame = false }; ;
+            return info[characterMotor] = new SoldierMintTeaInfo { Motor = characterMotor, LeniencyFrame = false };
         }
     }
 }

@@ -85,7 +85,7 @@ namespace TF2SoldierMod.Modules
             airStrikeExplosionEffect = LoadEffect("AirStrikeExplosionEffect", "RocketExplodeSound");
             // LoadEffect returns null when the asset is missing, so the shake is only added when
             // the effect exists.
-            if((bool)rocketExplosionEffect)
+            if (rocketExplosionEffect)
             {
                 AddShake(rocketExplosionEffect, 0f, 50f);
             }
@@ -250,8 +250,6 @@ namespace TF2SoldierMod.Modules
             {
                 commandoMat = LegacyResourcesAPI.Load<GameObject>("Prefabs/CharacterBodies/CommandoBody").GetComponentInChildren<CharacterModel>().baseRendererInfos[0].defaultMaterial;
             }
-            Material material = commandoMat;
-
             Material mat = Object.Instantiate<Material>(commandoMat);
             Material tempMat = mainAssetBundle.LoadAsset<Material>(materialName);
 
@@ -259,7 +257,7 @@ namespace TF2SoldierMod.Modules
             {
                 Debug.LogError("Failed to load material: " + materialName + " - Check to see that the name in your Unity project matches the one in this code");
                 // On failure this returns the shared Commando material itself, not a copy.
-                return material;
+                return commandoMat;
             }
 
             mat.name = materialName;

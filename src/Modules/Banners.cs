@@ -33,7 +33,7 @@ namespace TF2SoldierMod.Modules
         {
             GameObject wardPrefab = PrefabAPI.InstantiateClone(LegacyResourcesAPI.Load<GameObject>("Prefabs/NetworkedObjects/WarbannerWard"), name, false);
             BuffWard buffWard = wardPrefab.GetComponent<BuffWard>();
-            if ((bool)buffWard)
+            if (buffWard)
             {
                 buffWard.buffDef = buff;
                 buffWard.buffDuration = 3f;
@@ -51,12 +51,12 @@ namespace TF2SoldierMod.Modules
 
             // Hides the Warbanner model so only the ward effect remains visible.
             Transform displayObject = wardPrefab.transform.Find("mdlWarbanner");
-            if ((bool)displayObject)
+            if (displayObject)
             {
-                displayObject.gameObject.SetActive(value: false);
+                displayObject.gameObject.SetActive(false);
             }
             DestroyOnTimer dot = wardPrefab.GetComponent<DestroyOnTimer>();
-            if (!(bool)dot)
+            if (!dot)
             {
                 dot = wardPrefab.AddComponent<DestroyOnTimer>();
             }
@@ -79,7 +79,7 @@ namespace TF2SoldierMod.Modules
             // Parenting makes the ward follow the body that deployed it.
             gameObject.transform.SetParent(body.transform);
             TeamFilter component = gameObject.GetComponent<TeamFilter>();
-            if (((bool)component && (bool)body.teamComponent))
+            if (component && body.teamComponent)
             {
                 // Takes the deployer's team, so the buff goes to that team's members.
                 component.teamIndex = body.teamComponent.teamIndex;

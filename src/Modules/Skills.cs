@@ -134,8 +134,7 @@ namespace TF2SoldierMod.Modules
 			// Resizes by one per call, so the order of Add*Skill calls is the order variants are
 			// offered, and the first added is the default.
 			Array.Resize<SkillFamily.Variant>(ref skillFamily.variants, skillFamily.variants.Length + 1);
-			int num = skillFamily.variants.Length - 1;
-			skillFamily.variants[num] = new SkillFamily.Variant
+			skillFamily.variants[skillFamily.variants.Length - 1] = new SkillFamily.Variant
 			{
 				skillDef = skillDef,
 				unlockableDef = null,

@@ -10,7 +10,7 @@ namespace TF2SoldierMod.Modules
         {
             SkinDef newSkin = ScriptableObject.CreateInstance<SkinDef>();
 
-            (newSkin as ScriptableObject).name = skinName;
+            newSkin.name = skinName;
             // Empty arrays are set instead of nulls for every list the skin does not use.
             newSkin.baseSkins = new SkinDef[0];
             newSkin.icon = skinIcon;

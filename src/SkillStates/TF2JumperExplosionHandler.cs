@@ -30,10 +30,6 @@ namespace TF2SoldierMod.SkillStates
 				hasDetonated = true;
 				Detonate();
 			}
-			else
-			{
-
-			}
 		}
 
 		public void Detonate()

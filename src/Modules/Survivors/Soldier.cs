@@ -177,7 +177,7 @@ namespace TF2SoldierMod.Modules.Survivors
 			ctp.cameraParams = camParams;
 
 			// Add controller
-			var controller = bodyPrefab.AddComponent<SoldierBodyController>();
+			bodyPrefab.AddComponent<SoldierBodyController>();
 		}
 
 		/// <summary>

@@ -49,7 +49,7 @@ namespace TF2SoldierMod.SkillStates.BaseStates
         public override void OnExit()
         {
             base.OnExit();
-            if ((bool)(UnityEngine.Object)base.characterMotor)
+            if (base.characterMotor)
             {
                 base.characterMotor.disableAirControlUntilCollision = false;
             }

@@ -27,7 +27,7 @@ namespace TF2SoldierMod.SkillStates.TF2Soldier.ReloadStates
             base.OnEnter();
             isDone = false;
             animator = GetModelAnimator();
-            if ((bool)animator && animator.GetFloat("weaponIndex") == 1.0f)
+            if (animator && animator.GetFloat("weaponIndex") == 1.0f)
             {
                 // The clip is given twice the step duration, so it only runs about half way before
                 // the next step restarts it.
