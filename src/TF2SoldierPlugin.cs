@@ -106,7 +106,7 @@ namespace TF2SoldierMod
             LanguageAPI.Add("KEYWORD_DUELING", $"<style=cKeywordName><style=cIsDamage>Dueling</style></style><style=cSub>Hitting an elite enemy with this ability has a <style=cIsUtility>{20f}% chance to steal their affix for {StaticValues.katanaEliteStealDuration} seconds.</style>\nKilling an elite enemy with this ability <style=cIsUtility>steals their affix 100% of the time.</style>\nHitting an elite enemy sharing an affix with you with this ability <style=cIsDamage>does {StaticValues.katanaDamageMultiplier}x damage and is a guaranteed critical strike</style>, with a <style=cIsDamage>{20f}% chance to execute them.</style></style>");
         }
 
-        private void LateSetup(HG.ReadOnlyArray<ReadOnlyContentPack> obj)
+        private void LateSetup(HG.ReadOnlyArray<ReadOnlyContentPack> contentPacks)
         {
             // Item displays are applied only after content packs are assigned, and only when the
             // survivor, its body prefab and its display rule set all exist.
@@ -297,8 +297,8 @@ namespace TF2SoldierMod
 
             float damageFraction = Mathf.Lerp(StaticValues.manntreadsMinDamageCoefficient, StaticValues.manntreadsMaxDamageCoefficient, Mathf.InverseLerp(StaticValues.manntreadsVelocityThreshold, StaticValues.manntreadsVelocityMaximum, speed));
 
-            var overDamageMask = new DamageTypeCombo { damageType = DamageType.Generic };
-            overDamageMask.damageSource = DamageSource.Secondary;
+            var stompDamageType = new DamageTypeCombo { damageType = DamageType.Generic };
+            stompDamageType.damageSource = DamageSource.Secondary;
 
             BlastAttack.Result result = new BlastAttack
             {
@@ -314,7 +314,7 @@ namespace TF2SoldierMod
                 crit = true,
                 damageColorIndex = DamageColorIndex.Default,
                 attackerFiltering = AttackerFiltering.NeverHitSelf,
-                damageType = overDamageMask
+                damageType = stompDamageType
             }.Fire();
 
             Sounds.EmitServer(Sounds.mannTreadBoom, characterBody.gameObject);
@@ -550,9 +550,9 @@ namespace TF2SoldierMod
             if (!body || !body.healthComponent) return;
 
             HealthComponent hc = body.healthComponent;
-            float overheal = hc.fullHealth - hc.health;
+            float missingHealth = hc.fullHealth - hc.health;
             float healAmount = hc.fullHealth * fraction;
-            float barrierAmount = Mathf.Clamp(healAmount - overheal, 0f, hc.fullHealth);
+            float barrierAmount = Mathf.Clamp(healAmount - missingHealth, 0f, hc.fullHealth);
 
             hc.Heal(healAmount, default);
 
@@ -609,8 +609,8 @@ namespace TF2SoldierMod
             var motor = self.characterMotor;
             if (motor && motor.isGrounded && IsSoldier(self.characterBody))
             {
-                SoldierMintTeaInfo sus = GetInfo(motor);
-                if (sus != null && sus.GroundedJump)
+                SoldierMintTeaInfo motorInfo = GetInfo(motor);
+                if (motorInfo != null && motorInfo.GroundedJump)
                 {
                     self.jumpInputReceived = true;
                 }
@@ -700,17 +700,17 @@ namespace TF2SoldierMod
         /// 2, so the speed along the input tops out at 3. Speed sideways to the input is never
         /// reduced.
         /// </summary>
-        private void AirMovementHandler(CharacterMotor characterMotor, float maximumAirAcceleration, float airAcceleration)
+        private void AirMovementHandler(CharacterMotor characterMotor, float maximumWishSpeed, float airAcceleration)
         {
             Vector3 moveDirection = characterMotor.moveDirection;
             // With no input, the wish speed is 0, so addSpeed can never be positive and nothing is
             // added.
-            float forwardSpeed = moveDirection.sqrMagnitude > 0.0001f ? characterMotor.walkSpeed : 0f;
+            float wishSpeed = moveDirection.sqrMagnitude > 0.0001f ? characterMotor.walkSpeed : 0f;
 
             // Quake clamps the incoming wish speed before the dot-product test
-            if (forwardSpeed > maximumAirAcceleration)
+            if (wishSpeed > maximumWishSpeed)
             {
-                forwardSpeed = maximumAirAcceleration;
+                wishSpeed = maximumWishSpeed;
             }
 
             // Quake's AirAccelerate treats this ourmove as "moveDirection * speed" and requires moveDirection to be normalized every frame
@@ -722,13 +722,13 @@ namespace TF2SoldierMod
             // Quake AirAccelerate: 
             // addspeed = wishspd - currentspeed
             // if (addspeed <= 0) return
-            float addSpeed = forwardSpeed - currentSpeed;
+            float addSpeed = wishSpeed - currentSpeed;
             if (addSpeed <= 0f)
             {
                 return;
             }
 
-            float accelerationSpeed = airAcceleration * forwardSpeed;
+            float accelerationSpeed = airAcceleration * wishSpeed;
             if (accelerationSpeed > addSpeed)
             {
                 accelerationSpeed = addSpeed;
@@ -740,31 +740,31 @@ namespace TF2SoldierMod
         private void GroundMovement(CharacterMotor self, float deltaTime)
         {
             float acceleration = self.acceleration;
-            Vector3 yes = self.moveDirection;
+            Vector3 wishDirection = self.moveDirection;
 
             if (!self.isFlying)
             {
-                yes.y = 0f;
+                wishDirection.y = 0f;
             }
 
             CharacterBody body = self.body;
             // While sprinting, partial input is scaled up to full length, so a stick pushed
             // halfway still reaches full walk speed.
-            if (body && body.isSprinting && 0f < yes.magnitude && yes.magnitude < 1f)
+            if (body && body.isSprinting && 0f < wishDirection.magnitude && wishDirection.magnitude < 1f)
             {
-                yes /= yes.magnitude;
+                wishDirection /= wishDirection.magnitude;
             }
 
-            Vector3 yesYes = yes * self.walkSpeed;
+            Vector3 targetVelocity = wishDirection * self.walkSpeed;
             if (!self.isFlying)
             {
                 // Vertical velocity is kept on the ground so MoveTowards only changes horizontal
                 // speed. The gravity step handles vertical speed.
-                yesYes.y = self.velocity.y;
+                targetVelocity.y = self.velocity.y;
             }
 
             // moved towards is used here instead of lerp to make JUST. AAAA JUST. GO TO THE PLACE.
-            self.velocity = Vector3.MoveTowards(self.velocity, yesYes, acceleration * deltaTime);
+            self.velocity = Vector3.MoveTowards(self.velocity, targetVelocity, acceleration * deltaTime);
         }
 
         /// <summary>

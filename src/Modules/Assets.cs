@@ -66,9 +66,9 @@ namespace TF2SoldierMod.Modules
             using (Stream manifestResourceStream = Assembly.GetExecutingAssembly().GetManifestResourceStream("TF2SoldierMod.TF2SoldierModSFX.bnk"))
             {
                 // A single Read call is assumed to fill the whole array with the bank bytes.
-                byte[] array = new byte[manifestResourceStream.Length];
-                manifestResourceStream.Read(array, 0, array.Length);
-                SoundAPI.SoundBanks.Add(array);
+                byte[] bankBytes = new byte[manifestResourceStream.Length];
+                manifestResourceStream.Read(bankBytes, 0, bankBytes.Length);
+                SoundAPI.SoundBanks.Add(bankBytes);
             }
         }
 
@@ -158,20 +158,20 @@ namespace TF2SoldierMod.Modules
         {
             if (!objectToConvert) return;
 
-            foreach (MeshRenderer i in objectToConvert.GetComponentsInChildren<MeshRenderer>())
+            foreach (MeshRenderer renderer in objectToConvert.GetComponentsInChildren<MeshRenderer>())
             {
-                if (i && i.material)
+                if (renderer && renderer.material)
                 {
                     // Reading .material gives each renderer its own material instance before the
                     // shader is swapped.
-                    i.material.shader = hotpoo;
+                    renderer.material.shader = hotpoo;
                 }
             }
-            foreach (SkinnedMeshRenderer i in objectToConvert.GetComponentsInChildren<SkinnedMeshRenderer>())
+            foreach (SkinnedMeshRenderer renderer in objectToConvert.GetComponentsInChildren<SkinnedMeshRenderer>())
             {
-                if (i && i.material)
+                if (renderer && renderer.material)
                 {
-                    i.material.shader = hotpoo;
+                    renderer.material.shader = hotpoo;
                 }
             }
         }
@@ -193,19 +193,19 @@ namespace TF2SoldierMod.Modules
 
         private static GameObject LoadEffect(string resourceName, string soundName)
         {
-            bool flag = false;
+            bool effectFound = false;
             for(int i = 0; i < assetNames.Length; i++)
             {
                 // Bundle asset names are stored as lowercase paths, so the lowered name is matched
                 // as a substring.
                 if (assetNames[i].Contains(resourceName.ToLower()))
                 {
-                    flag = true;
+                    effectFound = true;
                     break;
                 }
             }
 
-            if (!flag)
+            if (!effectFound)
             {
                 Debug.LogError("Failed to load effect: " + resourceName + " because it does not exist in the AssetBundle");
                 return null;

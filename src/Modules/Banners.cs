@@ -75,18 +75,18 @@ namespace TF2SoldierMod.Modules
                 return null;
             }
 
-            GameObject gameObject = UnityEngine.Object.Instantiate(prefab, body.transform.position, Quaternion.identity);
+            GameObject ward = UnityEngine.Object.Instantiate(prefab, body.transform.position, Quaternion.identity);
             // Parenting makes the ward follow the body that deployed it.
-            gameObject.transform.SetParent(body.transform);
-            TeamFilter component = gameObject.GetComponent<TeamFilter>();
-            if (component && body.teamComponent)
+            ward.transform.SetParent(body.transform);
+            TeamFilter teamFilter = ward.GetComponent<TeamFilter>();
+            if (teamFilter && body.teamComponent)
             {
                 // Takes the deployer's team, so the buff goes to that team's members.
-                component.teamIndex = body.teamComponent.teamIndex;
+                teamFilter.teamIndex = body.teamComponent.teamIndex;
             }
 
-            gameObject.SetActive(true);
-            return gameObject;
+            ward.SetActive(true);
+            return ward;
         }
     }
 }

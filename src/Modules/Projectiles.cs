@@ -95,30 +95,30 @@ namespace TF2SoldierMod.Modules
                 // prefab cannot find the grenade's explosion alongside the new one.
                 Object.DestroyImmediate(projectileImpactExplosion);
             }
-            ProjectileImpactExplosion projectileImpactExplosion2 = rocketPrefab.AddComponent<SoldierRocketImpactExplosion>();
-            projectileImpactExplosion2.blastRadius = StaticValues.rocketBlastRadius;
+            ProjectileImpactExplosion rocketImpactExplosion = rocketPrefab.AddComponent<SoldierRocketImpactExplosion>();
+            rocketImpactExplosion.blastRadius = StaticValues.rocketBlastRadius;
             // Zero blast damage, zero proc and no falloff leave all damage and knockback to
             // TF2ExplosionHandler; blastRadius here is its only shared value.
-            projectileImpactExplosion2.blastDamageCoefficient = 0;
-            projectileImpactExplosion2.blastProcCoefficient = 0f;
-            projectileImpactExplosion2.bonusBlastForce = Vector3.zero;
-            projectileImpactExplosion2.falloffModel = BlastAttack.FalloffModel.None;
-            projectileImpactExplosion2.fireChildren = false;
-            projectileImpactExplosion2.childrenCount = 0;
-            projectileImpactExplosion2.childrenProjectilePrefab = null;
+            rocketImpactExplosion.blastDamageCoefficient = 0;
+            rocketImpactExplosion.blastProcCoefficient = 0f;
+            rocketImpactExplosion.bonusBlastForce = Vector3.zero;
+            rocketImpactExplosion.falloffModel = BlastAttack.FalloffModel.None;
+            rocketImpactExplosion.fireChildren = false;
+            rocketImpactExplosion.childrenCount = 0;
+            rocketImpactExplosion.childrenProjectilePrefab = null;
             // Only impactEffect is set, so the effect plays once on impact rather than twice.
-            projectileImpactExplosion2.explosionEffect = null;
-            projectileImpactExplosion2.impactEffect = explosionEffect;
-            projectileImpactExplosion2.destroyOnEnemy = true;
-            projectileImpactExplosion2.destroyOnWorld = true;
-            projectileImpactExplosion2.impactOnWorld = true;
+            rocketImpactExplosion.explosionEffect = null;
+            rocketImpactExplosion.impactEffect = explosionEffect;
+            rocketImpactExplosion.destroyOnEnemy = true;
+            rocketImpactExplosion.destroyOnWorld = true;
+            rocketImpactExplosion.impactOnWorld = true;
             // A rocket that hits nothing expires after 12 seconds; lifetimeAfterImpact 0 removes
             // it right on impact.
-            projectileImpactExplosion2.lifetime = 12f;
-            projectileImpactExplosion2.lifetimeAfterImpact = 0f;
-            projectileImpactExplosion2.lifetimeRandomOffset = 0f;
-            projectileImpactExplosion2.timerAfterImpact = true;
-            projectileImpactExplosion2.offsetForLifetimeExpiredSound = 0f;
+            rocketImpactExplosion.lifetime = 12f;
+            rocketImpactExplosion.lifetimeAfterImpact = 0f;
+            rocketImpactExplosion.lifetimeRandomOffset = 0f;
+            rocketImpactExplosion.timerAfterImpact = true;
+            rocketImpactExplosion.offsetForLifetimeExpiredSound = 0f;
 
             TF2ExplosionHandler explosionHandlerComponent = rocketPrefab.AddComponent<TF2ExplosionHandler>();
             explosionHandlerComponent.rocketDamageCoefficient = damageCoefficient;

@@ -94,9 +94,9 @@ namespace TF2SoldierMod.Modules
         {
             // Existing GenericSkill components are removed first, so the locator points only at
             // the four slots created below.
-            foreach (GenericSkill obj in targetPrefab.GetComponentsInChildren<GenericSkill>())
+            foreach (GenericSkill existingSkill in targetPrefab.GetComponentsInChildren<GenericSkill>())
             {
-                UnityEngine.Object.DestroyImmediate(obj);
+                UnityEngine.Object.DestroyImmediate(existingSkill);
             }
             SkillLocator skillLocator = targetPrefab.GetComponent<SkillLocator>();
             skillLocator.primary = targetPrefab.AddComponent<GenericSkill>();
