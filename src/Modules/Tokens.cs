@@ -14,7 +14,7 @@ namespace TF2SoldierMod.Modules
 		{
 			// Soldier.InitializeSkills, BannerInfo, MeleeInfo, the skin names and bodyInfo all
 			// build keys from this same prefix, so a change here has to be made there too.
-			string prefix = "SYTAVIO_SOLDIERTF2_BODY_";
+			string prefix = TF2SoldierPlugin.TokenPrefix;
 			// Each bullet ends with two line breaks, so a blank line separates the paragraphs in
 			// the description.
 			string desc = "The Soldier is a seasoned war veteran capable of dealing ranged attacks while staying on the move.<color=#CCD3E0>" + Environment.NewLine + Environment.NewLine;
@@ -43,22 +43,22 @@ namespace TF2SoldierMod.Modules
 			LanguageAPI.Add(prefix + "PRIMARY_ROCKET_NAME", "Rocket Launcher");
 			// The percentages in these descriptions are plain text. Changing the damage values in
 			// the skill states does not update them.
-			LanguageAPI.Add(prefix + "PRIMARY_ROCKET_DESCRIPTION", "<style=cIsUtility>Agile.</style> " + $"Fire a rocket, dealing up to <style=cIsDamage>600% damage</style>.");
+			LanguageAPI.Add(prefix + "PRIMARY_ROCKET_DESCRIPTION", Helpers.agilePrefix + $"Fire a rocket, dealing up to <style=cIsDamage>600% damage</style>.");
 
 			LanguageAPI.Add(prefix + "PRIMARY_BAZOOKA_NAME", "Beggar's Bazooka");
-			LanguageAPI.Add(prefix + "PRIMARY_BAZOOKA_DESCRIPTION", "<style=cIsUtility>Agile.</style> " + $"<style=cIsUtility>Loading.</style> Fire up to 3 rockets, each dealing up to <style=cIsDamage>700% damage</style> and <style=cIsHealth>deviating from your crosshair by a small amount.</style> On hit, inflicts a debuff that makes <style=cIsDamage>subsequent rockets deal increased damage.</style>");
+			LanguageAPI.Add(prefix + "PRIMARY_BAZOOKA_DESCRIPTION", Helpers.agilePrefix + $"<style=cIsUtility>Loading.</style> Fire up to 3 rockets, each dealing up to <style=cIsDamage>700% damage</style> and <style=cIsHealth>deviating from your crosshair by a small amount.</style> On hit, inflicts a debuff that makes <style=cIsDamage>subsequent rockets deal increased damage.</style>");
 
 			LanguageAPI.Add(prefix + "PRIMARY_JUMPER_NAME", "Rocket Jumper");
-			LanguageAPI.Add(prefix + "PRIMARY_JUMPER_DESCRIPTION", "<style=cIsUtility>Agile.</style> " + "Fire a rocket, dealing <style=cIsHealth>ZERO damage</style> to you and enemies.");
+			LanguageAPI.Add(prefix + "PRIMARY_JUMPER_DESCRIPTION", Helpers.agilePrefix + "Fire a rocket, dealing <style=cIsHealth>ZERO damage</style> to you and enemies.");
 
 			LanguageAPI.Add(prefix + "PRIMARY_AIRSTRIKE_NAME", "Air Strike");
-			LanguageAPI.Add(prefix + "PRIMARY_AIRSTRIKE_DESCRIPTION", "<style=cIsUtility>Agile.</style> " + $"Fire a rocket, dealing up to <style=cIsDamage>400% damage</style>.\nIf Rocket Jumping, fire rockets <style=cIsUtility>60% faster</style>.\nFor every 6 kills, <style=cIsUtility>increase the maximum number of rockets by 1.</style>");
+			LanguageAPI.Add(prefix + "PRIMARY_AIRSTRIKE_DESCRIPTION", Helpers.agilePrefix + $"Fire a rocket, dealing up to <style=cIsDamage>400% damage</style>.\nIf Rocket Jumping, fire rockets <style=cIsUtility>60% faster</style>.\nFor every 6 kills, <style=cIsUtility>increase the maximum number of rockets by 1.</style>");
 
 			LanguageAPI.Add(prefix + "SECONDARY_SHOTGUN_NAME", "Shotgun");
-			LanguageAPI.Add(prefix + "SECONDARY_SHOTGUN_DESCRIPTION", "<style=cIsUtility>Agile.</style> " + $"Fire a shotgun for <style=cIsDamage>9x65% damage</style>.");
+			LanguageAPI.Add(prefix + "SECONDARY_SHOTGUN_DESCRIPTION", Helpers.agilePrefix + $"Fire a shotgun for <style=cIsDamage>9x65% damage</style>.");
 
 			LanguageAPI.Add(prefix + "SECONDARY_RESERVE_SHOOTER_NAME", "Reserve Shooter");
-			LanguageAPI.Add(prefix + "SECONDARY_RESERVE_SHOOTER_DESCRIPTION", "<style=cIsUtility>Agile.</style> " + $"Fire a shotgun for <style=cIsDamage>9x50% damage</style>." + "\nIf the enemy is airborne, the attack deals a <style=cIsDamage>Mini Crit</style> and <style=cIsDamage>applies Death Mark</style>.");
+			LanguageAPI.Add(prefix + "SECONDARY_RESERVE_SHOOTER_DESCRIPTION", Helpers.agilePrefix + $"Fire a shotgun for <style=cIsDamage>9x50% damage</style>." + "\nIf the enemy is airborne, the attack deals a <style=cIsDamage>Mini Crit</style> and <style=cIsDamage>applies Death Mark</style>.");
 
 			// The key keeps the MANNTREADS spelling because Soldier's Mantreads SkillDefInfo uses
 			// that exact token.

@@ -202,8 +202,7 @@ namespace TF2SoldierMod.Modules.Survivors
 			// The skill families must exist before any Add*Skill call places a skill into them.
 			Skills.CreateSkillFamilies(bodyPrefab);
 
-			// Must equal the prefix in Tokens.AddTokens.
-			string prefix = "SYTAVIO_SOLDIERTF2_BODY_";
+			string prefix = TF2SoldierPlugin.TokenPrefix;
 
 			// R
 			Skills.AddPrimarySkill(bodyPrefab, Skills.CreateReloadingPrimarySkillDef(
